@@ -38,12 +38,12 @@ namespace UnityEngine
     {
         public static float Min(float a, float b)
         {
-            return a < b ? a : b;
+            return Math.Min(a, b);
         }
 
         public static int Max(int a, int b)
         {
-            return a > b ? a : b;
+            return Math.Max(a, b);
         }
 
         public static float Abs(float value)
@@ -58,7 +58,7 @@ namespace UnityEngine
 
         public static float Clamp01(float value)
         {
-            return value < 0f ? 0f : value > 1f ? 1f : value;
+            return Math.Clamp(value, 0f, 1f);
         }
 
         /// <summary>容許浮點誤差的相等比較</summary>
