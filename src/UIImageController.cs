@@ -455,8 +455,7 @@ public class UIImageController : MonoBehaviour
         if (!spriteCollection.Any())
             return false;
         
-        // Keeps the current index, which is clamped to the end only if it's out of range, so this
-        // does not always open the last picture.
+        currentIndex = spriteCollection.Count - 1;
         isOnSlide = false;
 
         ReassignImages();

@@ -62,9 +62,9 @@ public class ViewerTests
     }
 
     [Fact]
-    public void ShowLastCg_RegathersAndKeepsTheIndexClampedToTheEnd()
+    public void ShowLastCg_RegathersAndOpensTheLastPicture()
     {
-        scene.Viewer.Initialize("CG02");
+        scene.Viewer.Initialize("CG01");
         scene.Manager.ShownCgRecord.Clear();
 
         Assert.True(scene.Viewer.ShowLastCg());
