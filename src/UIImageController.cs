@@ -161,7 +161,7 @@ public class UIImageController : MonoBehaviour
         bool isOutTop = topEdge > screenHeight;
         bool isOutBottom = bottomEdge < 0;
 
-        bool checkInitialScale = IsImageAtInitialScale();
+        bool isAtInitialScale = IsImageAtInitialScale();
 
         float deltaX = pos.x - screenWidth / 2f;
 
@@ -170,7 +170,7 @@ public class UIImageController : MonoBehaviour
         // Swipe paging only applies at the fitted scale; a zoomed picture is only clamped to the
         // screen. The threshold is a fraction of screen width, e.g. 1920 px at 0.1 gives 192 px of
         // drag.
-        if (checkInitialScale && Mathf.Abs(deltaX) > threshold)
+        if (isAtInitialScale && Mathf.Abs(deltaX) > threshold)
         {
             // A positive offset means the picture was dragged right, which reveals the previous
             // picture. At the first or last picture the code falls through and the picture snaps
@@ -221,7 +221,7 @@ public class UIImageController : MonoBehaviour
 
 
         // 垂直方向同理
-        if (!checkInitialScale)
+        if (!isAtInitialScale)
         {
             if (imageHeight < screenHeight)
             {
